@@ -187,92 +187,101 @@ timerIndex = setTimeout('GalvoRixScroll()', 0);
                     throw new LicenseException("<strong><u>Your trial license has expired.</u> Please purchase a valid license from http://www.galvorix.com/ if you wish to continue using this product.</strong>");
                 }
 
-                if (Tickers == null || Tickers == null || DisplayType == null || Columns == null)
-                {
-                    Controls.Add(new LiteralControl("<strong>You have not configured this web part yet. Please modify this web part's properties.</strong><br /><br />"));
-                    return;
-                }
-
-                TickerInfo ti = new TickerInfo();
-
-                // The f parameter lists the field codes in TickerInfo order, which is the column
-                // order TickerInfo(line) assumes. Newlines become commas, so one-per-line input
-                // matches comma-separated input.
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://finance.yahoo.com/d/quotes.csv?s=" + Tickers.Replace("\n", ",") + "&f=" + ti.GetFormat());
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-
-                string data = new System.IO.StreamReader(response.GetResponseStream()).ReadToEnd();
-                // One line per ticker. Empty entries are dropped, so a trailing newline adds no
-                // row.
-                string[] lines = data.Split(new string[] { "\n" }, StringSplitOptions.RemoveEmptyEntries);
-                switch (DisplayType)
-                {
-                    case DisplayTypeEnum.Table:
-                        Controls.Add(new LiteralControl("<table border='0' cellpadding='3' cellspacing='0'>"));
-
-                        Controls.Add(new LiteralControl("<tr>"));
-                        foreach (string value in Columns)
-                        {
-                            Controls.Add(new LiteralControl("<th>" + HttpUtility.HtmlEncode(value) + "</th>"));
-                        }
-                        Controls.Add(new LiteralControl("</tr>"));
-
-                        foreach (string line in lines)
-                        {
-                            Controls.Add(new LiteralControl("<tr>"));
-                            TickerInfo st = new TickerInfo(line);
-                            foreach (string value in Columns)
-                            {
-                                // A title not in TickerInfo makes the indexer return null, which
-                                // concatenates as an empty cell.
-                                Controls.Add(new LiteralControl("<td>" + HttpUtility.HtmlEncode(st[value]) + "</td>"));
-                            }
-                            Controls.Add(new LiteralControl("</tr>"));
-                        }
-
-                        Controls.Add(new LiteralControl("</table>"));
-                        break;
-
-                    case DisplayTypeEnum.Pages:
-                        StringBuilder sb = new StringBuilder();
-                        foreach (string line in lines)
-                        {
-                            TickerInfo st = new TickerInfo(line);
-
-                            // Each ticker becomes one label/value table, which is one page of the
-                            // slideshow.
-                            sb.Append("<table border='0' cellspacing='3' cellpadding='0'>");
-                            foreach (string value in Columns)
-                            {
-                                sb.Append("<tr><td width='200'>" + HttpUtility.HtmlEncode(value) + "</td><td>" + HttpUtility.HtmlEncode(st[value]) + "</td></tr>");
-                            }
-                            sb.Append("</table>");
-                            sb.Append("--SECTION--");
-                        }
-
-                        PrintChunks(sb.ToString());
-
-                        // Added after PrintChunks because the script's last lines run as soon as
-                        // it is parsed and look up the page divs by id.
-                        AddJavaScript();
-
-                        // The buttons call the global functions of the script above. They are
-                        // rendered only in Pages mode.
-                        if (ShowUserControls)
-                        {
-                            Controls.Add(new LiteralControl(@"
-                            <a href='javascript:PrevIndex();'><img border='0' alt='Previous record' src='" + Page.ClientScript.GetWebResourceUrl(GetType(), "GalvoRix.prev.png") + @"' /></a>
-                            <a href='javascript:StopIndex();'><img border='0' alt='Stop slideshow' src='" + Page.ClientScript.GetWebResourceUrl(GetType(), "GalvoRix.pause.png") + @"' /></a>
-                            <a href='javascript:StartIndex();'><img border='0' alt='Start slideshow' src='" + Page.ClientScript.GetWebResourceUrl(GetType(), "GalvoRix.play.png") + @"' /></a>
-                            <a href='javascript:NextIndex();'><img border='0' alt='Next record' src='" + Page.ClientScript.GetWebResourceUrl(GetType(), "GalvoRix.next.png") + @"' /></a>
-                            "));
-                        }
-                        break;
-                }
+                CreateQuoteControls();
             }
             catch (Exception ex)
             {
                 ArkUI.Instance.PrintException(this, ex);
+            }
+        }
+
+        /// <summary>
+        /// Builds the quotes as a table or as pages. CreateChildControls calls it right after the
+        /// licence check, inside its try.
+        /// </summary>
+        protected void CreateQuoteControls()
+        {
+            if (Tickers == null || Tickers == null || DisplayType == null || Columns == null)
+            {
+                Controls.Add(new LiteralControl("<strong>You have not configured this web part yet. Please modify this web part's properties.</strong><br /><br />"));
+                return;
+            }
+
+            TickerInfo ti = new TickerInfo();
+
+            // The f parameter lists the field codes in TickerInfo order, which is the column
+            // order TickerInfo(line) assumes. Newlines become commas, so one-per-line input
+            // matches comma-separated input.
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://finance.yahoo.com/d/quotes.csv?s=" + Tickers.Replace("\n", ",") + "&f=" + ti.GetFormat());
+            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+
+            string data = new System.IO.StreamReader(response.GetResponseStream()).ReadToEnd();
+            // One line per ticker. Empty entries are dropped, so a trailing newline adds no
+            // row.
+            string[] lines = data.Split(new string[] { "\n" }, StringSplitOptions.RemoveEmptyEntries);
+            switch (DisplayType)
+            {
+                case DisplayTypeEnum.Table:
+                    Controls.Add(new LiteralControl("<table border='0' cellpadding='3' cellspacing='0'>"));
+
+                    Controls.Add(new LiteralControl("<tr>"));
+                    foreach (string value in Columns)
+                    {
+                        Controls.Add(new LiteralControl("<th>" + HttpUtility.HtmlEncode(value) + "</th>"));
+                    }
+                    Controls.Add(new LiteralControl("</tr>"));
+
+                    foreach (string line in lines)
+                    {
+                        Controls.Add(new LiteralControl("<tr>"));
+                        TickerInfo st = new TickerInfo(line);
+                        foreach (string value in Columns)
+                        {
+                            // A title not in TickerInfo makes the indexer return null, which
+                            // concatenates as an empty cell.
+                            Controls.Add(new LiteralControl("<td>" + HttpUtility.HtmlEncode(st[value]) + "</td>"));
+                        }
+                        Controls.Add(new LiteralControl("</tr>"));
+                    }
+
+                    Controls.Add(new LiteralControl("</table>"));
+                    break;
+
+                case DisplayTypeEnum.Pages:
+                    StringBuilder sb = new StringBuilder();
+                    foreach (string line in lines)
+                    {
+                        TickerInfo st = new TickerInfo(line);
+
+                        // Each ticker becomes one label/value table, which is one page of the
+                        // slideshow.
+                        sb.Append("<table border='0' cellspacing='3' cellpadding='0'>");
+                        foreach (string value in Columns)
+                        {
+                            sb.Append("<tr><td width='200'>" + HttpUtility.HtmlEncode(value) + "</td><td>" + HttpUtility.HtmlEncode(st[value]) + "</td></tr>");
+                        }
+                        sb.Append("</table>");
+                        sb.Append("--SECTION--");
+                    }
+
+                    PrintChunks(sb.ToString());
+
+                    // Added after PrintChunks because the script's last lines run as soon as
+                    // it is parsed and look up the page divs by id.
+                    AddJavaScript();
+
+                    // The buttons call the global functions of the script above. They are
+                    // rendered only in Pages mode.
+                    if (ShowUserControls)
+                    {
+                        Controls.Add(new LiteralControl(@"
+                        <a href='javascript:PrevIndex();'><img border='0' alt='Previous record' src='" + Page.ClientScript.GetWebResourceUrl(GetType(), "GalvoRix.prev.png") + @"' /></a>
+                        <a href='javascript:StopIndex();'><img border='0' alt='Stop slideshow' src='" + Page.ClientScript.GetWebResourceUrl(GetType(), "GalvoRix.pause.png") + @"' /></a>
+                        <a href='javascript:StartIndex();'><img border='0' alt='Start slideshow' src='" + Page.ClientScript.GetWebResourceUrl(GetType(), "GalvoRix.play.png") + @"' /></a>
+                        <a href='javascript:NextIndex();'><img border='0' alt='Next record' src='" + Page.ClientScript.GetWebResourceUrl(GetType(), "GalvoRix.next.png") + @"' /></a>
+                        "));
+                    }
+                    break;
             }
         }
 
@@ -368,7 +377,7 @@ timerIndex = setTimeout('GalvoRixScroll()', 0);
                     index = line.IndexOf("\",");
                     if (index == -1)
                     {
-                        value = line;
+                        value = line.Trim('"');
                         line = null;
                     }
                     else
