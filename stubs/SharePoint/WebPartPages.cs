@@ -6,20 +6,18 @@ using System.Web.UI;
 
 namespace Microsoft.SharePoint.WebPartPages
 {
-    public enum Storage { None, Personal, Shared }
+    public enum Storage { Shared }
 
     [AttributeUsage(AttributeTargets.Property)]
     public class WebPartStorageAttribute : Attribute
     {
-        public WebPartStorageAttribute(Storage storage) { Storage = storage; }
-        public Storage Storage { get; private set; }
+        public WebPartStorageAttribute(Storage storage) { }
     }
 
     [AttributeUsage(AttributeTargets.Property)]
     public class FriendlyNameAttribute : Attribute
     {
-        public FriendlyNameAttribute(string name) { FriendlyName = name; }
-        public string FriendlyName { get; private set; }
+        public FriendlyNameAttribute(string name) { }
     }
 
     public class WebPart : Control
