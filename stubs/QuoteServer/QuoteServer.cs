@@ -38,9 +38,8 @@ namespace QuoteServer
 
         public static void Main(string[] args)
         {
-            int port = args.Length > 0 ? int.Parse(args[0]) : 8765;
-            string dataFile = args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "quotes.txt");
-            new QuoteFeed(port, dataFile).Start();
+            int port = int.Parse(args[0]);
+            new QuoteFeed(port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "quotes.txt")).Start();
             Console.WriteLine("Quote feed stand-in on http://127.0.0.1:" + port + "/");
             Thread.Sleep(Timeout.Infinite);
         }
