@@ -39,10 +39,12 @@ namespace GalvoRix
             // up). When its bottom reaches the outer div's bottom, it waits DelayBetweenRecords
             // (5000 ms) and then shows the next page, wrapping to 0. The outer div sizes to the
             // one shown page, so the end test holds after the first step: newTop = -1 <= -h + h =
-            // 0. Timer strings run in global scope, so they act on the global index, not
-            // ShowIndex's parameter. timerIndex 0 means no timer is pending.
+            // 0. The script keeps its state and functions in its own scope, so each web part on a
+            // page runs its own slideshow; its buttons reach the functions through <ID>_Slideshow.
+            // timerIndex 0 means no timer is pending.
             Controls.Add(new LiteralControl(@"
 <script language='javascript' type='text/javascript'><!--
+var " + this.ID + @"_Slideshow = (function () {
 var inc = -1;
 var index = 0;
 var id = '" + this.ID + @"';
@@ -58,12 +60,12 @@ function GalvoRixScroll() {
         ele.style.top = newTop + 'px';
         if (newTop <= 0 - ele.offsetHeight + outer.offsetHeight) {
             if (IndexExists(index + 1)) {
-                timerIndex = setTimeout('index++; ShowIndex(index); GalvoRixScroll();', DelayBetweenRecords);
+                timerIndex = setTimeout(function () { index++; ShowIndex(index); GalvoRixScroll(); }, DelayBetweenRecords);
             } else {
-                timerIndex = setTimeout('index = 0; ShowIndex(index); GalvoRixScroll();', DelayBetweenRecords);
+                timerIndex = setTimeout(function () { index = 0; ShowIndex(index); GalvoRixScroll(); }, DelayBetweenRecords);
             }
         } else {
-            timerIndex = setTimeout('GalvoRixScroll()', DelayWithinRecord);
+            timerIndex = setTimeout(GalvoRixScroll, DelayWithinRecord);
         }
     }
 }
@@ -94,7 +96,7 @@ function StopIndex() {
 }
 function StartIndex() {
     StopIndex();
-    timerIndex = setTimeout('GalvoRixScroll()', 0);
+    timerIndex = setTimeout(GalvoRixScroll, 0);
 }
 function NextIndex() {
     if (IndexExists(index + 1)) {
@@ -108,7 +110,7 @@ function NextIndex() {
     } catch (err) {
     }
     ShowIndex(index);
-    timerIndex = setTimeout('GalvoRixScroll()', DelayBetweenRecords);
+    timerIndex = setTimeout(GalvoRixScroll, DelayBetweenRecords);
 }
 function PrevIndex() {
     if (IndexExists(index - 1)) {
@@ -123,7 +125,7 @@ function PrevIndex() {
     } catch (err) {
     }
     ShowIndex(index);
-    timerIndex = setTimeout('GalvoRixScroll()', DelayBetweenRecords);
+    timerIndex = setTimeout(GalvoRixScroll, DelayBetweenRecords);
 }
 function GetMaxIndex() {
     var index = 0;
@@ -134,7 +136,9 @@ function IndexExists(index) {
     return document.getElementById(id + '_Div_' + index) != null;
 }
 ShowIndex(index);
-timerIndex = setTimeout('GalvoRixScroll()', 0);
+timerIndex = setTimeout(GalvoRixScroll, 0);
+return { StopIndex: StopIndex, StartIndex: StartIndex, NextIndex: NextIndex, PrevIndex: PrevIndex };
+})();
 --></script>
                         "));
         }
@@ -213,12 +217,13 @@ timerIndex = setTimeout('GalvoRixScroll()', 0);
             // order TickerInfo(line) assumes. Newlines become commas, so one-per-line input
             // matches comma-separated input.
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://finance.yahoo.com/d/quotes.csv?s=" + Tickers.Replace("\n", ",") + "&f=" + ti.GetFormat());
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-
-            string data = new System.IO.StreamReader(response.GetResponseStream()).ReadToEnd();
-            // One line per ticker. Empty entries are dropped, so a trailing newline adds no
-            // row.
-            string[] lines = data.Split(new string[] { "\n" }, StringSplitOptions.RemoveEmptyEntries);
+            string data;
+            using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+            using (System.IO.StreamReader reader = new System.IO.StreamReader(response.GetResponseStream()))
+                data = reader.ReadToEnd();
+            // One line per ticker, ended by "\r\n" or "\n". Empty entries are dropped, so a trailing
+            // newline adds no row.
+            string[] lines = data.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
             switch (DisplayType)
             {
                 case DisplayTypeEnum.Table:
@@ -270,15 +275,15 @@ timerIndex = setTimeout('GalvoRixScroll()', 0);
                     // it is parsed and look up the page divs by id.
                     AddJavaScript();
 
-                    // The buttons call the global functions of the script above. They are
-                    // rendered only in Pages mode.
+                    // The buttons call the functions that the script above keeps in
+                    // <ID>_Slideshow. They are rendered only in Pages mode.
                     if (ShowUserControls)
                     {
                         Controls.Add(new LiteralControl(@"
-                        <a href='javascript:PrevIndex();'><img border='0' alt='Previous record' src='" + Page.ClientScript.GetWebResourceUrl(GetType(), "GalvoRix.prev.png") + @"' /></a>
-                        <a href='javascript:StopIndex();'><img border='0' alt='Stop slideshow' src='" + Page.ClientScript.GetWebResourceUrl(GetType(), "GalvoRix.pause.png") + @"' /></a>
-                        <a href='javascript:StartIndex();'><img border='0' alt='Start slideshow' src='" + Page.ClientScript.GetWebResourceUrl(GetType(), "GalvoRix.play.png") + @"' /></a>
-                        <a href='javascript:NextIndex();'><img border='0' alt='Next record' src='" + Page.ClientScript.GetWebResourceUrl(GetType(), "GalvoRix.next.png") + @"' /></a>
+                        <a href='javascript:" + this.ID + @"_Slideshow.PrevIndex();'><img border='0' alt='Previous record' src='" + Page.ClientScript.GetWebResourceUrl(GetType(), "GalvoRix.prev.png") + @"' /></a>
+                        <a href='javascript:" + this.ID + @"_Slideshow.StopIndex();'><img border='0' alt='Stop slideshow' src='" + Page.ClientScript.GetWebResourceUrl(GetType(), "GalvoRix.pause.png") + @"' /></a>
+                        <a href='javascript:" + this.ID + @"_Slideshow.StartIndex();'><img border='0' alt='Start slideshow' src='" + Page.ClientScript.GetWebResourceUrl(GetType(), "GalvoRix.play.png") + @"' /></a>
+                        <a href='javascript:" + this.ID + @"_Slideshow.NextIndex();'><img border='0' alt='Next record' src='" + Page.ClientScript.GetWebResourceUrl(GetType(), "GalvoRix.next.png") + @"' /></a>
                         "));
                     }
                     break;

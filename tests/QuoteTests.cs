@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
+using System.Web.UI;
 using GalvoRix;
+using Jint;
 using QuoteServer;
 using Xunit;
 
@@ -50,6 +54,26 @@ namespace Tests
             Assert.True(html.IndexOf("id='q_Outer'") < first && first < html.IndexOf("ACME") && html.IndexOf("ACME") < second);
             Assert.True(second < html.IndexOf("QRST") && html.IndexOf("QRST") < html.IndexOf("<script"));
             Assert.DoesNotContain("q_Div_2'", html);
+        }
+
+        [Fact]
+        public void TwoSlideshowsOnOnePageKeepTheirOwnPagesAndButtons()
+        {
+            Engine page = new Engine();
+            page.Execute("var elements = {}, timers = []; var document = { getElementById: function (id) { return elements[id] || null; } };"
+                + "function setTimeout(f) { timers.push(f); return timers.length; } function clearTimeout(t) { }");
+            string[] html = new[] { "A", "B" }.Select(id => new Part() { ID = id, Page = new Page(), Tickers = "ACME,ZYXW", DisplayType = ElreTra.DisplayTypeEnum.Pages, ShowUserControls = true, Columns = new List<string>() { "Symbol" } }.Html(true)).ToArray();
+            foreach (string part in html)
+            {
+                foreach (Match div in Regex.Matches(part, "id='(\\w+_(Outer|Div_\\d))'"))
+                    page.Execute("elements['" + div.Groups[1].Value + "'] = { style: { top: '', display: '' }, offsetHeight: 0 };");
+                page.Execute(Regex.Match(part, "<!--(.*)-->", RegexOptions.Singleline).Groups[1].Value);
+            }
+
+            page.Execute(Regex.Match(html[0], "href='javascript:([^']*)'><img border='0' alt='Next record'").Groups[1].Value);
+            page.Execute("timers.slice().forEach(function (f) { typeof f == 'string' ? (0, eval)(f) : f(); });");
+
+            Assert.Equal("none block block none", page.Evaluate("[elements.A_Div_0, elements.A_Div_1, elements.B_Div_0, elements.B_Div_1].map(function (e) { return e.style.display; }).join(' ')").AsString());
         }
 
         [Fact]
