@@ -66,12 +66,12 @@ namespace Tests
             foreach (string part in html)
             {
                 foreach (Match div in Regex.Matches(part, "id='(\\w+_(Outer|Div_\\d))'"))
-                    page.Execute("elements['" + div.Groups[1].Value + "'] = { style: { top: '', display: '' }, offsetHeight: 0 };");
+                    page.Execute("elements['" + div.Groups[1].Value + "'] = { style: { top: '' }, offsetHeight: 0 };");
                 page.Execute(Regex.Match(part, "<!--(.*)-->", RegexOptions.Singleline).Groups[1].Value);
             }
 
             page.Execute(Regex.Match(html[0], "href='javascript:([^']*)'><img border='0' alt='Next record'").Groups[1].Value);
-            page.Execute("timers.slice().forEach(function (f) { typeof f == 'string' ? (0, eval)(f) : f(); });");
+            page.Execute("timers.forEach(function (f) { typeof f == 'string' ? (0, eval)(f) : f(); });");
 
             Assert.Equal("none block block none", page.Evaluate("[elements.A_Div_0, elements.A_Div_1, elements.B_Div_0, elements.B_Div_1].map(function (e) { return e.style.display; }).join(' ')").AsString());
         }
