@@ -7,15 +7,15 @@
     // web part on the page and its tool parts in a tool pane, and applies the pane.
     static string tickers;
     static List<string> columns;
-    static ElreTra.DisplayTypeEnum displayType;
+    static ActiveStockQuoteWebPart.DisplayTypeEnum displayType;
     static bool showUserControls;
 
-    ElreTra part;
+    ActiveStockQuoteWebPart part;
     ToolPart[] toolParts;
 
     protected void Page_Init(object sender, EventArgs e)
     {
-        part = new ElreTra() { ID = "StockQuotes", Tickers = tickers, Columns = columns, DisplayType = displayType, ShowUserControls = showUserControls };
+        part = new ActiveStockQuoteWebPart() { ID = "StockQuotes", Tickers = tickers, Columns = columns, DisplayType = displayType, ShowUserControls = showUserControls };
         WebPartArea.Controls.Add(part);
         ToolPane pane = new ToolPane() { ID = "ToolPane", SelectedWebPart = part };
         toolParts = part.GetToolParts();

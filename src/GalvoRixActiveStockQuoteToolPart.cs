@@ -15,13 +15,13 @@ namespace GalvoRix
         protected CheckBox ctlShowUserControls;
 
         /// <summary>
-        /// Direct cast: the pane must be editing a ElreTra, or this throws InvalidCastException.
+        /// Direct cast: the pane must be editing an ActiveStockQuoteWebPart, or this throws InvalidCastException.
         /// </summary>
-        protected ElreTra MyWebPart
+        protected ActiveStockQuoteWebPart MyWebPart
         {
             get
             {
-                return (ElreTra)this.ParentToolPane.SelectedWebPart;
+                return (ActiveStockQuoteWebPart)this.ParentToolPane.SelectedWebPart;
             }
         }
 
@@ -38,7 +38,7 @@ namespace GalvoRix
                             "ctlDisplayType",
                             MyWebPart.DisplayType.ToString(),
                             "Display Type",
-                            typeof(ElreTra.DisplayTypeEnum),
+                            typeof(ActiveStockQuoteWebPart.DisplayTypeEnum),
                             "Table (all tickers)",
                             "Pages (one ticker at a time)");
             // Item values must be DisplayTypeEnum names. The script compares them with the Pages
@@ -109,7 +109,7 @@ namespace GalvoRix
             this.Controls.Add(new LiteralControl(@"
             <script language='javascript' type='text/javascript'><!--
             function onClickDisplayType(value) {
-                if (value == '" + ElreTra.DisplayTypeEnum.Pages.ToString() + @"') {
+                if (value == '" + ActiveStockQuoteWebPart.DisplayTypeEnum.Pages.ToString() + @"') {
                     document.getElementById('ctlShowUserControls_Div').style.display = 'block';
                 } else {
                     document.getElementById('ctlShowUserControls_Div').style.display = 'none';
@@ -126,7 +126,7 @@ namespace GalvoRix
             base.ApplyChanges();
             
             // An empty selection makes Enum.Parse throw ArgumentException.
-            MyWebPart.DisplayType = (ElreTra.DisplayTypeEnum)Enum.Parse(typeof(ElreTra.DisplayTypeEnum), ctlDisplayType.SelectedValue);
+            MyWebPart.DisplayType = (ActiveStockQuoteWebPart.DisplayTypeEnum)Enum.Parse(typeof(ActiveStockQuoteWebPart.DisplayTypeEnum), ctlDisplayType.SelectedValue);
 
             MyWebPart.Tickers = ctlTickers.Text;
 

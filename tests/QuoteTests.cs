@@ -23,7 +23,7 @@ namespace Tests
 
     public class QuoteTests : IClassFixture<FeedFixture>
     {
-        private static string Html(string tickers, ElreTra.DisplayTypeEnum displayType, params string[] columns)
+        private static string Html(string tickers, ActiveStockQuoteWebPart.DisplayTypeEnum displayType, params string[] columns)
         {
             Part part = new Part() { ID = "q", Tickers = tickers, DisplayType = displayType, Columns = columns.ToList() };
             return part.Html(true);
@@ -38,7 +38,7 @@ namespace Tests
         [Fact]
         public void TableHasHeaderAndOneRowPerTicker()
         {
-            string html = Html("ACME,ZYXW", ElreTra.DisplayTypeEnum.Table, "Name", "Ask", "Nothing", "Stock Exchange");
+            string html = Html("ACME,ZYXW", ActiveStockQuoteWebPart.DisplayTypeEnum.Table, "Name", "Ask", "Nothing", "Stock Exchange");
 
             Assert.Contains("<tr><th>Name</th><th>Ask</th><th>Nothing</th><th>Stock Exchange</th></tr>", html);
             Assert.Contains("<tr><td>Acme Widgets, Inc.</td><td>12.34</td><td></td><td>NasdaqNM</td></tr>", html);
@@ -48,7 +48,7 @@ namespace Tests
         [Fact]
         public void PagesHaveOneDivPerTickerThenScript()
         {
-            string html = Html("ACME\r\nQRST\r\n", ElreTra.DisplayTypeEnum.Pages, "Symbol");
+            string html = Html("ACME\r\nQRST\r\n", ActiveStockQuoteWebPart.DisplayTypeEnum.Pages, "Symbol");
 
             int first = html.IndexOf("id='q_Div_0'"), second = html.IndexOf("id='q_Div_1'");
             Assert.True(html.IndexOf("id='q_Outer'") < first && first < html.IndexOf("ACME") && html.IndexOf("ACME") < second);
@@ -62,7 +62,7 @@ namespace Tests
             Engine page = new Engine();
             page.Execute("var elements = {}, timers = []; var document = { getElementById: function (id) { return elements[id] || null; } };"
                 + "function setTimeout(f) { timers.push(f); return timers.length; } function clearTimeout(t) { }");
-            string[] html = new[] { "A", "B" }.Select(id => new Part() { ID = id, Page = new Page(), Tickers = "ACME,ZYXW", DisplayType = ElreTra.DisplayTypeEnum.Pages, ShowUserControls = true, Columns = new List<string>() { "Symbol" } }.Html(true)).ToArray();
+            string[] html = new[] { "A", "B" }.Select(id => new Part() { ID = id, Page = new Page(), Tickers = "ACME,ZYXW", DisplayType = ActiveStockQuoteWebPart.DisplayTypeEnum.Pages, ShowUserControls = true, Columns = new List<string>() { "Symbol" } }.Html(true)).ToArray();
             foreach (string part in html)
             {
                 foreach (Match div in Regex.Matches(part, "id='(\\w+_(Outer|Div_\\d))'"))
@@ -79,7 +79,7 @@ namespace Tests
         [Fact]
         public void UnknownTickerShowsFeedError()
         {
-            string html = Html("NOPE", ElreTra.DisplayTypeEnum.Table, "Symbol", "Error", "Ask");
+            string html = Html("NOPE", ActiveStockQuoteWebPart.DisplayTypeEnum.Table, "Symbol", "Error", "Ask");
 
             Assert.Contains("<tr><td>NOPE</td><td>No such ticker symbol.</td><td>N/A</td></tr>", html);
         }

@@ -10,7 +10,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>Renders the web part; behind the licence check it starts right after it.</summary>
-    public class Part : ElreTra
+    public class Part : ActiveStockQuoteWebPart
     {
         public string Html(bool behindLicenceCheck)
         {
@@ -37,12 +37,12 @@ namespace Tests
         [Fact]
         public void ToolPaneShowsAndAppliesSettings()
         {
-            ElreTra part = new ElreTra()
+            ActiveStockQuoteWebPart part = new ActiveStockQuoteWebPart()
             {
                 ID = "q",
                 Tickers = "ACME",
                 Columns = new List<string>() { "Ask", "Symbol" },
-                DisplayType = ElreTra.DisplayTypeEnum.Pages,
+                DisplayType = ActiveStockQuoteWebPart.DisplayTypeEnum.Pages,
                 ShowUserControls = true
             };
             ToolPart[] toolParts = part.GetToolParts();
@@ -65,7 +65,7 @@ namespace Tests
             columns.Items.FindByValue("Name").Selected = true;
             toolParts[1].ApplyChanges();
 
-            Assert.Equal(ElreTra.DisplayTypeEnum.Table, part.DisplayType);
+            Assert.Equal(ActiveStockQuoteWebPart.DisplayTypeEnum.Table, part.DisplayType);
             Assert.Equal("ZYXW\nQRST", part.Tickers);
             Assert.False(part.ShowUserControls);
             Assert.Equal(new[] { "Symbol", "Name", "Ask" }, part.Columns);

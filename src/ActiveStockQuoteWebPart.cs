@@ -17,7 +17,7 @@ namespace GalvoRix
     [Category("GalvoRix.com")]
     [DisplayName("GalvoRix.com Active Stock Quote Web Part")]
     [XmlRoot(Namespace = "GalvoRix")]
-    public class ElreTra : WebPart
+    public class ActiveStockQuoteWebPart : WebPart
     {
         public enum DisplayTypeEnum { Table, Pages };
         [Browsable(true), Category("GalvoRix.com Active Stock Quote Web Part"), WebPartStorage(Storage.Shared)]
