@@ -293,9 +293,7 @@ return { StopIndex: StopIndex, StartIndex: StartIndex, NextIndex: NextIndex, Pre
         public override ToolPart[] GetToolParts()
         {
             ToolPart[] toolparts = new ToolPart[2];
-            WebPartToolPart spToolPart = new WebPartToolPart();
-            CustomPropertyToolPart customToolPart = new CustomPropertyToolPart();
-            toolparts[0] = spToolPart;
+            toolparts[0] = new WebPartToolPart();
             toolparts[1] = new GalvoRixActiveStockQuoteToolPart();
 
             return toolparts;

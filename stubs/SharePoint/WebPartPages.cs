@@ -46,6 +46,4 @@ namespace Microsoft.SharePoint.WebPartPages
 
     /// <summary>SharePoint's standard tool part; the stand-in shows nothing.</summary>
     public class WebPartToolPart : ToolPart { }
-
-    public class CustomPropertyToolPart : ToolPart { }
 }
