@@ -205,7 +205,7 @@ return { StopIndex: StopIndex, StartIndex: StartIndex, NextIndex: NextIndex, Pre
         /// </summary>
         protected void CreateQuoteControls()
         {
-            if (Tickers == null || Tickers == null || DisplayType == null || Columns == null)
+            if (Tickers == null || Columns == null)
             {
                 Controls.Add(new LiteralControl("<strong>You have not configured this web part yet. Please modify this web part's properties.</strong><br /><br />"));
                 return;
